@@ -260,10 +260,9 @@ namespace LANDALIO.RoomSpaceReworked
             }
 
             string name = (memberName ?? string.Empty).ToLowerInvariant();
-            // Names containing "room" or "requirement" qualify whatever the keyword is. So the
-            // keyword only widens the match; it does not exclude members that belong to the other
-            // kind.
-            bool nameMatches = name.Contains(keyword) || name.Contains("room") || name.Contains("requirement");
+            // Only names holding the keyword and "room" or "requirement" qualify, so a bed reads
+            // the bedroom requirements and a throne the throne-room ones, whatever their order.
+            bool nameMatches = name.Contains(keyword) && (name.Contains("room") || name.Contains("requirement"));
             if (!nameMatches)
             {
                 return;
