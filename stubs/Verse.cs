@@ -265,13 +265,9 @@ namespace Verse
         public static readonly Dictionary<string, float> SliderValues = new Dictionary<string, float>();
 
         internal static string lastLabel;
-        private Rect area;
-        private float curY;
 
         public void Begin(Rect rect)
         {
-            area = rect;
-            curY = rect.y;
         }
 
         public void End()
@@ -283,7 +279,6 @@ namespace Verse
         {
             lastLabel = label;
             Console.WriteLine(label);
-            curY += 22f;
         }
 
         public void GapLine()
@@ -294,7 +289,6 @@ namespace Verse
 
         public void Gap(float gapHeight = 12f)
         {
-            curY += gapHeight;
         }
 
         public void CheckboxLabeled(string label, ref bool checkOn, string tooltip = null)
@@ -305,21 +299,20 @@ namespace Verse
             }
 
             Console.WriteLine("[" + (checkOn ? "x" : " ") + "] " + label);
-            curY += 24f;
         }
 
         public bool ButtonText(string label)
         {
             Console.WriteLine("<" + label + ">");
-            curY += 30f;
             return Clicks.Remove(label);
         }
 
+        /// <summary>
+        /// Nothing is laid out on a screen, so the row's rectangle has only its height.
+        /// </summary>
         public Rect GetRect(float height)
         {
-            Rect rect = new Rect(area.x, curY, area.width, height);
-            curY += height;
-            return rect;
+            return new Rect(0f, 0f, 0f, height);
         }
     }
 

@@ -36,7 +36,7 @@ namespace LANDALIO.RoomSpaceReworked.Tests
             Console.SetOut(console);
         }
 
-        private Building Find_(string defName, int x)
+        private Building BuildingAt(string defName, int x)
         {
             return map.Buildings.First(b => b.def.defName == defName && b.Position.x == x);
         }
@@ -76,7 +76,7 @@ namespace LANDALIO.RoomSpaceReworked.Tests
         [Fact]
         public void PawnAndFilthLeaveCellsFreeWhileBuildingsItemsAndPlantsOccupyThem()
         {
-            RoomSpaceReport report = RoomSpaceCalculator.CalculateReport(Find_("Bed", 1).GetRoom());
+            RoomSpaceReport report = RoomSpaceCalculator.CalculateReport(BuildingAt("Bed", 1).GetRoom());
 
             Assert.Equal(5, report.FreeCells);
             Assert.Equal(4, report.OccupiedCells);
@@ -162,25 +162,25 @@ namespace LANDALIO.RoomSpaceReworked.Tests
         [Fact]
         public void RequirementPassesByEffectiveSpace()
         {
-            Assert.True(Met(Find_("Bed", 1), 12));
-            Assert.False(Met(Find_("Bed", 1), 15));
+            Assert.True(Met(BuildingAt("Bed", 1), 12));
+            Assert.False(Met(BuildingAt("Bed", 1), 15));
         }
 
         [Fact]
         public void RequirementPassesByTheLuxuryReductionUpToItsCap()
         {
-            Assert.True(Met(Find_("Throne", 5), 26));
+            Assert.True(Met(BuildingAt("Throne", 5), 26));
 
             RoomSpaceReworkedMod.Settings.royaltyMaxReduction = 0.1f;
-            Assert.False(Met(Find_("Throne", 5), 26));
+            Assert.False(Met(BuildingAt("Throne", 5), 26));
         }
 
         [Fact]
         public void RawCellCountIsComparedWithTheLoweredAreaWhenEffectiveSpaceIsOff()
         {
             RoomSpaceReworkedMod.Settings.royaltyApplyEffectiveSpace = false;
-            Assert.False(Met(Find_("Bed", 1), 12));
-            Assert.True(Met(Find_("Throne", 5), 20));
+            Assert.False(Met(BuildingAt("Bed", 1), 12));
+            Assert.True(Met(BuildingAt("Throne", 5), 20));
         }
 
         [Fact]
@@ -188,8 +188,8 @@ namespace LANDALIO.RoomSpaceReworked.Tests
         {
             RoomSpaceReworkedMod.Settings.royaltyApplyEffectiveSpace = false;
             RoomSpaceReworkedMod.Settings.royaltyLuxuryFurnitureReduction = false;
-            Assert.False(Met(Find_("Bed", 1), 12));
-            Assert.True(Met(Find_("Bed", 1), 9));
+            Assert.False(Met(BuildingAt("Bed", 1), 12));
+            Assert.True(Met(BuildingAt("Bed", 1), 9));
         }
 
         [Fact]
@@ -201,17 +201,17 @@ namespace LANDALIO.RoomSpaceReworked.Tests
         [Fact]
         public void EvaluateButtonOnlyOnEnclosedBedsAndThrones()
         {
-            Assert.Single(Find_("Bed", 1).GetGizmos());
-            Assert.Single(Find_("Throne", 5).GetGizmos());
-            Assert.Empty(Find_("Table", 2).GetGizmos());
-            Assert.Empty(Find_("Sculpture", 9).GetGizmos());
-            Assert.Empty(Find_("Bed", 13).GetGizmos());
+            Assert.Single(BuildingAt("Bed", 1).GetGizmos());
+            Assert.Single(BuildingAt("Throne", 5).GetGizmos());
+            Assert.Empty(BuildingAt("Table", 2).GetGizmos());
+            Assert.Empty(BuildingAt("Sculpture", 9).GetGizmos());
+            Assert.Empty(BuildingAt("Bed", 13).GetGizmos());
         }
 
         [Fact]
         public void BedReportHoldsEverySection()
         {
-            string report = ClickEvaluate(Find_("Bed", 1));
+            string report = ClickEvaluate(BuildingAt("Bed", 1));
             foreach (string part in new[] { "Owner: <color=#FF9E38>Alice</color>", "Title: <color=#C794FF>Count</color>", "Bedroom effective space: 14 (base 14)", "Crowding penalty: -0%", "Occupied cells: 4", "Free cells: 5 (56%)", "Bedroom requirement: room 14 / required 12 (base 12): <color=#59FF59>Pass</color>", "Luxury bonus</color>: 0", "No luxury furnishings" })
             {
                 Assert.Contains(part, report);
@@ -219,7 +219,7 @@ namespace LANDALIO.RoomSpaceReworked.Tests
 
             Find.WindowStack.Windows.Clear();
             ModsConfig.RoyaltyActive = false;
-            report = ClickEvaluate(Find_("Bed", 1));
+            report = ClickEvaluate(BuildingAt("Bed", 1));
             Assert.Contains("Royalty is disabled", report);
             Assert.DoesNotContain("requirement", report);
         }
@@ -227,7 +227,7 @@ namespace LANDALIO.RoomSpaceReworked.Tests
         [Fact]
         public void ThroneReportReadsTheThroneRoomAreaAndListsLuxuryLargestFirst()
         {
-            string report = ClickEvaluate(Find_("Throne", 5));
+            string report = ClickEvaluate(BuildingAt("Throne", 5));
             Assert.Contains("Assigned: <color=#FF9E38>Alice</color>", report);
             Assert.Contains("Throne room requirement: room 21.7 / required 20.28 (base 26)", report);
             Assert.Contains("-5.72", report);
@@ -237,7 +237,7 @@ namespace LANDALIO.RoomSpaceReworked.Tests
         [Fact]
         public void NoRoomAtClickTimeGivesARejectMessageAndNoDialog()
         {
-            Building bed = Find_("Bed", 1);
+            Building bed = BuildingAt("Bed", 1);
             Command_Action command = bed.GetGizmos().OfType<Command_Action>().Single();
             bed.DeSpawn();
             command.action();
