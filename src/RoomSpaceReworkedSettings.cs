@@ -16,35 +16,35 @@ namespace LANDALIO.RoomSpaceReworked
         /// <summary>
         /// Weight per free cell; the calculator multiplies the free cell count by this.
         /// </summary>
-        public float freeCellValue = 1.4f;
+        public float freeCellValue = DefaultFreeCellValue;
         /// <summary>
         /// Weight per occupied cell. Its default is higher than the free weight, so without the
         /// crowding penalty a furnished cell adds more to the base score than an empty one.
         /// </summary>
-        public float occupiedCellValue = 1.75f;
+        public float occupiedCellValue = DefaultOccupiedCellValue;
         /// <summary>
         /// Free-cell share below which the score is scaled down; 0 disables the penalty.
         /// </summary>
-        public float minimumFreeRatio = 0.35f;
+        public float minimumFreeRatio = DefaultMinimumFreeRatio;
         /// <summary>
         /// Multiplier for a room with no free cells at all; it rises linearly to 1 as the free
         /// share reaches minimumFreeRatio.
         /// </summary>
-        public float minimumPenaltyMultiplier = 0.45f;
+        public float minimumPenaltyMultiplier = DefaultMinimumPenaltyMultiplier;
 
-        public bool royaltyApplyEffectiveSpace = true;
-        public bool royaltyLuxuryFurnitureReduction = true;
+        public bool royaltyApplyEffectiveSpace = DefaultRoyaltyApplyEffectiveSpace;
+        public bool royaltyLuxuryFurnitureReduction = DefaultRoyaltyLuxuryFurnitureReduction;
         /// <summary>
         /// Cap on the luxury reduction as a fraction of the required area; AdjustRequirement clamps
         /// it to 0..1.
         /// </summary>
-        public float royaltyMaxReduction = 0.50f;
+        public float royaltyMaxReduction = DefaultRoyaltyMaxReduction;
         /// <summary>
         /// Inputs to the luxury furniture bonus; the window shows them only while the luxury
         /// reduction is switched on.
         /// </summary>
-        public float royaltyLuxuryValueThreshold = 1000f;
-        public float royaltyLuxuryBonusPerDoubling = 3f;
+        public float royaltyLuxuryValueThreshold = DefaultRoyaltyLuxuryValueThreshold;
+        public float royaltyLuxuryBonusPerDoubling = DefaultRoyaltyLuxuryBonusPerDoubling;
 
         public const float DefaultFreeCellValue = 1.4f;
         public const float DefaultOccupiedCellValue = 1.75f;
