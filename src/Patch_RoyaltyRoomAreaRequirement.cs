@@ -8,6 +8,7 @@
 using System;
 using System.Reflection;
 using HarmonyLib;
+using UnityEngine;
 using Verse;
 
 namespace LANDALIO.RoomSpaceReworked
@@ -46,9 +47,7 @@ namespace LANDALIO.RoomSpaceReworked
             }
 
             float effectiveSpace = RoomSpaceCalculator.CalculateEffectiveSpace(room);
-            float adjustedRequiredArea;
-            float actualReduction;
-            adjustedRequiredArea = AdjustRequirement(requiredArea, room, settings, out actualReduction);
+            float adjustedRequiredArea = AdjustRequirement(requiredArea, room, settings, out float actualReduction);
 
             // With effective space off, only the luxury reduction applies, against the raw cell
             // count. Example: required 24, cap 50% (at most 12), bonus 10 gives an adjusted 14, so
@@ -77,9 +76,9 @@ namespace LANDALIO.RoomSpaceReworked
 
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] is Room)
+                if (args[i] is Room room)
                 {
-                    return (Room)args[i];
+                    return room;
                 }
             }
             return null;
@@ -99,9 +98,9 @@ namespace LANDALIO.RoomSpaceReworked
             if (settings != null && settings.royaltyLuxuryFurnitureReduction)
             {
                 float luxuryBonus = RoyaltyLuxuryFurnitureUtility.CalculateLuxuryFurnitureBonus(room);
-                float maxAllowedReduction = requiredArea * UnityEngine.Mathf.Clamp01(settings.royaltyMaxReduction);
-                actualReduction = UnityEngine.Mathf.Min(luxuryBonus, maxAllowedReduction);
-                adjustedRequiredArea = UnityEngine.Mathf.Max(0f, requiredArea - actualReduction);
+                float maxAllowedReduction = requiredArea * Mathf.Clamp01(settings.royaltyMaxReduction);
+                actualReduction = Mathf.Min(luxuryBonus, maxAllowedReduction);
+                adjustedRequiredArea = Mathf.Max(0f, requiredArea - actualReduction);
             }
 
             return adjustedRequiredArea;
