@@ -37,7 +37,6 @@ namespace LANDALIO.RoomSpaceReworked
                 return;
             }
 
-            int count = 0;
             foreach (Type type in GenTypes.AllTypes)
             {
                 // Skips this assembly so the mod's own types are never patched.
@@ -89,7 +88,6 @@ namespace LANDALIO.RoomSpaceReworked
                     try
                     {
                         harmony.Patch(method, prefix: new HarmonyMethod(prefix));
-                        count++;
                     }
                     catch (Exception ex)
                     {
@@ -159,15 +157,15 @@ namespace LANDALIO.RoomSpaceReworked
         /// the evaluation gizmo sequence after the originals, using an empty sequence when the
         /// original result is null.
         /// </summary>
-        public static void Postfix(Thing __instance, ref System.Collections.Generic.IEnumerable<Gizmo> __result)
+        public static void Postfix(Thing __instance, ref IEnumerable<Gizmo> __result)
         {
             if (!RoomEvaluationUtility.ShouldShowRoomEvaluationGizmo(__instance))
             {
                 return;
             }
 
-            System.Collections.Generic.IEnumerable<Gizmo> original = __result ?? System.Linq.Enumerable.Empty<Gizmo>();
-            __result = System.Linq.Enumerable.Concat(original, RoomEvaluationUtility.MakeRoomEvaluationGizmo(__instance));
+            IEnumerable<Gizmo> original = __result ?? Enumerable.Empty<Gizmo>();
+            __result = original.Concat(RoomEvaluationUtility.MakeRoomEvaluationGizmo(__instance));
         }
     }
 }
