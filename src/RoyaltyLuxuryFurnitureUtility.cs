@@ -46,7 +46,7 @@ namespace LANDALIO.RoomSpaceReworked
                     continue;
                 }
 
-                List<Thing> thingsHere = GridsUtility.GetThingList(cell, map);
+                List<Thing> thingsHere = cell.GetThingList(map);
                 for (int i = 0; i < thingsHere.Count; i++)
                 {
                     Thing thing = thingsHere[i];
@@ -90,11 +90,11 @@ namespace LANDALIO.RoomSpaceReworked
                 return 0f;
             }
 
-            float doublings = Mathf.Max(1f, marketValue / threshold);
+            float valueRatio = Mathf.Max(1f, marketValue / threshold);
             // Worked example: a threshold of 500 and a value of 2000 give a ratio of 4, log2 of
             // that is 2, and with royaltyLuxuryBonusPerDoubling 1.5 the bonus is 3. An item worth
             // exactly 500 gives log2(1) = 0, so it is left out of the list.
-            return Mathf.Log(doublings, 2f) * Mathf.Max(0f, settings.royaltyLuxuryBonusPerDoubling);
+            return Mathf.Log(valueRatio, 2f) * Mathf.Max(0f, settings.royaltyLuxuryBonusPerDoubling);
         }
 
         private static float GetMarketValue(Thing thing)
