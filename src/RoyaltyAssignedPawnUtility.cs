@@ -90,7 +90,7 @@ namespace LANDALIO.RoomSpaceReworked
                 return true;
             }
 
-            string text = ((thing.def != null ? thing.def.defName : null) ?? string.Empty) + ' ' + ((thing.def != null ? thing.def.label : null) ?? string.Empty);
+            string text = (thing.def?.defName ?? string.Empty) + ' ' + (thing.def?.label ?? string.Empty);
             return text.ToLowerInvariant().Contains("bed");
         }
 
