@@ -112,7 +112,6 @@ namespace LANDALIO.RoomSpaceReworked
             RoomSpaceReworkedSettings settings,
             RoyaltyAssignedPawnInfo pawnInfo)
         {
-            string lineBreak = System.Environment.NewLine;
             // This sums every detail, not just the 12 that get listed. The cap against the title
             // requirement is applied later, in BuildRequirementLine.
             float luxuryBonus = TotalLuxuryBonus(luxuryDetails);
@@ -164,7 +163,7 @@ namespace LANDALIO.RoomSpaceReworked
             parts.Add(Colorize("RoomSpaceReworked_ReportLuxuryBonusLabel".Translate().ToString(), LuxuryHeaderColor) + ": " + luxuryBonusText);
             parts.AddRange(BuildLuxuryDetailLines(luxuryDetails));
 
-            return string.Join(lineBreak, parts.ToArray());
+            return string.Join(System.Environment.NewLine, parts.ToArray());
         }
 
         private static IEnumerable<string> BuildAssignedPawnLines(
