@@ -402,7 +402,7 @@ namespace LANDALIO.RoomSpaceReworked
 
             // The empty Type array selects the parameterless overload only. Any exception thrown
             // inside the invoked method is caught by SafeGet and returned as null.
-            MethodInfo method = AccessTools.Method(obj.GetType(), name, new Type[0]);
+            MethodInfo method = AccessTools.Method(obj.GetType(), name, Type.EmptyTypes);
             if (method == null)
             {
                 return null;
