@@ -163,9 +163,14 @@ namespace Verse
 
         public IntVec3 Size { get; }
 
+        private int CellIndex(IntVec3 c)
+        {
+            return (c.z * Size.x) + c.x;
+        }
+
         internal List<Thing> ThingsAt(IntVec3 c)
         {
-            return things[(c.z * Size.x) + c.x];
+            return things[CellIndex(c)];
         }
 
         internal void Add(Thing thing)
@@ -194,7 +199,7 @@ namespace Verse
                     for (int x = 0; x < Size.x; x++)
                     {
                         IntVec3 start = new IntVec3(x, 0, z);
-                        if (rooms[(z * Size.x) + x] == null && start.Walkable(this))
+                        if (rooms[CellIndex(start)] == null && start.Walkable(this))
                         {
                             FloodFill(start);
                         }
@@ -202,7 +207,7 @@ namespace Verse
                 }
             }
 
-            return c.InBounds(this) ? rooms[(c.z * Size.x) + c.x] : null;
+            return c.InBounds(this) ? rooms[CellIndex(c)] : null;
         }
 
         private void FloodFill(IntVec3 start)
@@ -211,16 +216,16 @@ namespace Verse
             Room room = new Room(this, cells);
             Stack<IntVec3> open = new Stack<IntVec3>();
             open.Push(start);
-            rooms[(start.z * Size.x) + start.x] = room;
+            rooms[CellIndex(start)] = room;
             while (open.Count > 0)
             {
                 IntVec3 c = open.Pop();
                 cells.Add(c);
                 foreach (IntVec3 n in new[] { new IntVec3(c.x + 1, 0, c.z), new IntVec3(c.x - 1, 0, c.z), new IntVec3(c.x, 0, c.z + 1), new IntVec3(c.x, 0, c.z - 1) })
                 {
-                    if (n.InBounds(this) && rooms[(n.z * Size.x) + n.x] == null && n.Walkable(this))
+                    if (n.InBounds(this) && rooms[CellIndex(n)] == null && n.Walkable(this))
                     {
-                        rooms[(n.z * Size.x) + n.x] = room;
+                        rooms[CellIndex(n)] = room;
                         open.Push(n);
                     }
                 }
