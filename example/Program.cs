@@ -88,10 +88,10 @@ namespace LANDALIO.RoomSpaceReworked.Example
             }
 
             List<Command_Action> commands = new List<Command_Action>();
-            foreach (Gizmo gizmo in building.GetGizmos())
+            foreach (Command_Action command in building.GetGizmos())
             {
-                Console.WriteLine("Gizmo: " + ((Command_Action)gizmo).defaultLabel);
-                commands.Add((Command_Action)gizmo);
+                Console.WriteLine("Gizmo: " + command.defaultLabel);
+                commands.Add(command);
             }
 
             foreach (Command_Action command in commands)
